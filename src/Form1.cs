@@ -521,7 +521,7 @@ namespace WelriLin
                 //遍历数组  
                 foreach (DirectoryInfo dirA in direP)
                 {
-                    scan(path + dirA.ToString() + @"\");
+                    scan(path + dirA.Name + @"\");
                 }
           
                 FileInfo[] files = d.GetFiles("*.dkx");
@@ -531,7 +531,7 @@ namespace WelriLin
                     // Only .dkx files whose first Modified tag is 1 are shown. Files without notes
                     // therefore never appear.
                     if(isNewDKX(f.FullName))
-                        listBox1.Items.Add(f.FullName.Replace(path_Local,""));
+                        listBox1.Items.Add(f.FullName.Replace(Path.GetFullPath(path_Local),""));
                 }
             }
 			catch(Exception e)
@@ -672,13 +672,13 @@ namespace WelriLin
                     {
                         FileInfo df = new FileInfo(temppath);
                         // An existing file is skipped only when the lengths match and the source
-                        // is not newer, so an equal timestamp also skips. If the lengths differ,
+                        // is older, so an equal timestamp also copies. If the lengths differ,
                         // the file is copied even when the destination is newer. Example: both
-                        // 2048 bytes, source at 10:00 and destination at 10:05, gives a skip; 2048
-                        // against 2050 bytes gives an overwrite.
+                        // 2048 bytes, source at 10:00 and destination at 10:05, gives a skip; both
+                        // at 10:00 gives an overwrite; 2048 against 2050 bytes gives an overwrite.
                         if (file.Length == df.Length)
                         {//如果长度一致,检查修改时间
-                            if (file.LastWriteTime.CompareTo(df.LastWriteTime) <= 0)
+                            if (file.LastWriteTime.CompareTo(df.LastWriteTime) < 0)
                             {
                                 continue;
                             }
