@@ -23,8 +23,9 @@ namespace WelriLin.Tests
 
                 DuoKanXml dkx = new DuoKanXml();
                 dkx.ReadXml(App.Data("notes.dkx"));
+                string export = dkx.ExportComments();
                 SendMail mail = Application.OpenForms.OfType<SendMail>().Single();
-                Assert.Equal(dkx.ExportComments(), App.Get<TextBox>(mail, "txtBody").Text);
+                Assert.Equal(export, App.Get<TextBox>(mail, "txtBody").Text);
                 Assert.False(File.Exists(Path.Combine(App.Dir, "mail.txt")));
 
                 App.Get<TextBox>(mail, "txtServer").Text = "127.0.0.1:" + smtp.Port;
@@ -36,7 +37,7 @@ namespace WelriLin.Tests
                 Assert.Contains("To: me@localhost", received);
                 Assert.Contains("Content-Transfer-Encoding: base64", received);
                 string body = received.Substring(received.IndexOf("\n\n") + 2);
-                Assert.Equal(dkx.ExportComments(), Encoding.UTF8.GetString(Convert.FromBase64String(body)));
+                Assert.Equal(export, Encoding.UTF8.GetString(Convert.FromBase64String(body)));
                 Assert.Empty(Application.OpenForms.OfType<SendMail>());
             }
         }

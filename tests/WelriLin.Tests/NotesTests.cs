@@ -13,9 +13,7 @@ namespace WelriLin.Tests
             Form1 f = App.Start(null);
             foreach (string file in files)
             {
-                string target = Path.Combine(App.Backup, file);
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(App.Data(Path.GetFileName(file)), target);
+                App.Write(App.Backup, file, File.ReadAllText(App.Data(Path.GetFileName(file))));
             }
             return f;
         }
