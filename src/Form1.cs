@@ -504,8 +504,8 @@ namespace WelriLin
         /// <summary>
         /// path must end with a backslash, because subfolder paths are built by plain
         /// concatenation. Subfolders are listed before the files of the current folder. List
-        /// entries store the path with path_Local removed, and the view and export handlers prepend
-        /// it again.
+        /// entries store the path relative to path_Local, and the view, export and upload handlers
+        /// combine it with path_Local again, which leaves a dropped full path as it is.
         /// </summary>
         public void scan(string path)
         {            
@@ -531,7 +531,7 @@ namespace WelriLin
                     // Only .dkx files whose first Modified tag is 1 are shown. Files without notes
                     // therefore never appear.
                     if(isNewDKX(f.FullName))
-                        listBox1.Items.Add(f.FullName.Replace(Path.GetFullPath(path_Local),""));
+                        listBox1.Items.Add(f.FullName.Replace(Path.GetFullPath(path_Local),"").TrimStart(Path.DirectorySeparatorChar));
                 }
             }
 			catch(Exception e)
@@ -572,7 +572,8 @@ namespace WelriLin
 
         #region 同步
         //目录复制,参数copyAll控制了是否复制
-        private static void DirectoryCopy(string sourceDirName, string destDirName, bool copyAll)
+        // Returns false when this folder or one of its subfolders failed, after its message is shown.
+        private static bool DirectoryCopy(string sourceDirName, string destDirName, bool copyAll)
         {//http://msdn.microsoft.com/zh-cn/library/44e3z1zf(v=VS.80).aspx
             try
             {
@@ -712,15 +713,18 @@ namespace WelriLin
                 }
 
                 // If copying subdirectories, copy them and their contents to new location.
+                bool copied = true;
                 foreach (DirectoryInfo dirsub in dirs)
                 {
                     string temppath = Path.Combine(destDirName, dirsub.Name);
-                    DirectoryCopy(dirsub.FullName, temppath,copyAll);
+                    copied &= DirectoryCopy(dirsub.FullName, temppath,copyAll);
                 }
+                return copied;
             }
             catch (Exception e)
             {
                 MessageBox.Show(e.Message + "\n" + e.Source);
+                return false;
             }
         }
 
@@ -756,11 +760,12 @@ namespace WelriLin
 
             // copyAll follows the books box. With only comments checked, just the .dkx files are
             // mirrored and other files are left alone.
+            bool copied = true;
             if (checkBox_Book.Checked || checkBox_Comments.Checked)
             {
-                DirectoryCopy(path_Kindle + @"\DK_BookStore\", path_Local + @"\DK_BookStore\", checkBox_Book.Checked);
-                DirectoryCopy(path_Kindle + @"\DK_Documents\", path_Local + @"\DK_Documents\", checkBox_Book.Checked);
-                DirectoryCopy(path_Kindle + @"\documents\", path_Local + @"\documents\", checkBox_Book.Checked);
+                copied &= DirectoryCopy(path_Kindle + @"\DK_BookStore\", path_Local + @"\DK_BookStore\", checkBox_Book.Checked);
+                copied &= DirectoryCopy(path_Kindle + @"\DK_Documents\", path_Local + @"\DK_Documents\", checkBox_Book.Checked);
+                copied &= DirectoryCopy(path_Kindle + @"\documents\", path_Local + @"\documents\", checkBox_Book.Checked);
             }
             if (checkBox_Dicts.Checked)
             {
@@ -777,9 +782,13 @@ namespace WelriLin
                 //拷贝多看的自定义屏保到本地
                 DirectoryCopy(path_Kindle + @"\DK_System\xKindle\res\ScreenSaver\", path_Local + @"\DK_System\xKindle\res\ScreenSaver\", true);
             }
-            // The flag is only ever set to true here and is saved at once. It is what allows a USB
-            // restore with books checked.
-            if (checkBox_Book.Checked && !KindleBackuped)
+            // The flag is set here by a backup with books and cleared when a copy of the books and
+            // comments fails, and is saved at once. It is what allows a USB restore with books checked.
+            if (!copied)
+            {
+                KindleBackuped = false;
+            }
+            else if (checkBox_Book.Checked && !KindleBackuped)
             {
                 KindleBackuped = true;
             }
@@ -934,16 +943,16 @@ namespace WelriLin
             if (useWIFI.Checked)
             {
                 // Every list entry is uploaded to the remote documents folder. Dropped entries are
-                // full paths, while scanned entries have path_Local removed.
+                // full paths, while scanned entries are relative to path_Local.
                 for (int i = 0; i < listBox1.Items.Count; i++)
                 {
                     if (chbUseExtral.Checked)
                     {
-                        FtpUpload3("documents", listBox1.Items[i].ToString());                       
+                        FtpUpload3("documents", Path.Combine(path_Local, listBox1.Items[i].ToString()));                       
                     }
 					else
 					{
-                        FtpUpload("documents", listBox1.Items[i].ToString());
+                        FtpUpload("documents", Path.Combine(path_Local, listBox1.Items[i].ToString()));
 					}
                     
                 }
@@ -1001,7 +1010,7 @@ namespace WelriLin
         {
             if (listBox1.SelectedItem == null)
                 return;
-            string filename = path_Local + listBox1.SelectedItem.ToString();
+            string filename = Path.Combine(path_Local, listBox1.SelectedItem.ToString());
             dkx.ReadXml(filename);
             Comments view = new Comments(dkx.dataset);
             view.Show();
@@ -1015,7 +1024,7 @@ namespace WelriLin
 			if (listBox1.SelectedItem == null)
 				return;
 
-			string filename = path_Local + listBox1.SelectedItem.ToString();
+			string filename = Path.Combine(path_Local, listBox1.SelectedItem.ToString());
 			dkx.ReadXml(filename);
             DataView dv = new DataView(dkx.dataset);
             dv.Show();
@@ -1032,7 +1041,7 @@ namespace WelriLin
                 // list order.
                 for (int i = 0; i < listBox1.Items.Count; i++)
                 {
-                    string filename = path_Local + listBox1.Items[i].ToString();
+                    string filename = Path.Combine(path_Local, listBox1.Items[i].ToString());
                     dkxtemp.ReadXml(filename);
                     strmsg += dkxtemp.ExportComments();
                 }
@@ -1042,7 +1051,7 @@ namespace WelriLin
                 // In selected mode with nothing selected, nothing is exported.
                 if(listBox1.SelectedIndex<0)
                     return;
-                string filename = path_Local + listBox1.SelectedItem.ToString();
+                string filename = Path.Combine(path_Local, listBox1.SelectedItem.ToString());
                 dkxtemp.ReadXml(filename);
                 strmsg += dkxtemp.ExportComments();
             }
@@ -1169,12 +1178,19 @@ namespace WelriLin
             //进入目录
             string[] subDirs = path.Split('\\');
             // The remote path is entered one segment at a time. Empty segments from leading,
-            // trailing or doubled backslashes are skipped.
+            // trailing or doubled backslashes are skipped. A segment that can't be entered ends
+            // this folder's download with its error.
             foreach (string subdir in subDirs)
             {
                 if (!subdir.Trim().Equals(""))
                 {
                     success = ftpDkr.ChangeRemoteDir(subdir);
+                    if (success != true)
+                    {
+                        MessageBox.Show(ftpDkr.LastErrorText);
+                        ftpDkr.Disconnect();
+                        return;
+                    }
                 }
             }
 
@@ -1275,6 +1291,12 @@ namespace WelriLin
                 if (!subdir.Trim().Equals(""))
                 {
                     success = ftpDkr.ChangeRemoteDir(subdir);
+                    if (success != true)
+                    {
+                        MessageBox.Show(ftpDkr.LastErrorText);
+                        ftpDkr.Disconnect();
+                        return;
+                    }
                 }
             }
 
@@ -1485,6 +1507,7 @@ namespace WelriLin
 					MessageBox.Show(ftpDkr.LastErrorText);
 					return;
 				}
+				ftpDkr.Disconnect();
 			}
 			else
 			{

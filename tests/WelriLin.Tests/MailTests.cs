@@ -18,12 +18,15 @@ namespace WelriLin.Tests
             {
                 File.Copy(App.Data("notes.dkx"), Path.Combine(App.Backup, "notes.dkx"));
                 App.Click(f, "button_Scan_Click");
+                App.Drop(f, App.Data("digests.dkx"));
                 App.Get<RadioButton>(f, "radioButton_Mail").Checked = true;
                 App.Click(f, "button_Save2TXT_Click");
 
                 DuoKanXml dkx = new DuoKanXml();
                 dkx.ReadXml(App.Data("notes.dkx"));
                 string export = dkx.ExportComments();
+                dkx.ReadXml(App.Data("digests.dkx"));
+                export += dkx.ExportComments();
                 SendMail mail = Application.OpenForms.OfType<SendMail>().Single();
                 Assert.Equal(export, App.Get<TextBox>(mail, "txtBody").Text);
                 Assert.False(File.Exists(Path.Combine(App.Dir, "mail.txt")));

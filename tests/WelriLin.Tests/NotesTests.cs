@@ -25,7 +25,7 @@ namespace WelriLin.Tests
             {
                 File.WriteAllText(Path.Combine(App.Backup, "notes.txt"), "<Modified>1</Modified>");
                 App.Click(f, "button_Scan_Click");
-                string entry = Path.Combine(Path.DirectorySeparatorChar + "DK_Documents", "sub", "notes.dkx");
+                string entry = Path.Combine("DK_Documents", "sub", "notes.dkx");
                 Assert.Equal(new object[] { entry }, App.Get<ListBox>(f, "listBox1").Items.Cast<object>());
             }
         }
@@ -71,6 +71,13 @@ namespace WelriLin.Tests
                 Assert.Equal(4, ds.Tables["ReadingDataItem"].Rows.Count);
                 Assert.Equal("红楼梦", ds.Tables["BookInfo"].Rows[0]["BookName"]);
                 view.Close();
+
+                App.Drop(f, App.Data("digests.dkx"));
+                App.Get<ListBox>(f, "listBox1").SelectedIndex = 1;
+                App.Click(f, "button_ViewComments_Click");
+                comments = Application.OpenForms.OfType<Comments>().Single();
+                Assert.Equal("城外的人想冲进去，城里的人想逃出来", App.Get<DataGridView>(comments, "grid").Rows[0].Cells["BookContent"].Value);
+                comments.Close();
             }
         }
     }

@@ -57,14 +57,18 @@ namespace WelriLin.Tests
         }
 
         [Fact]
-        public void UploadPutsDroppedFileIntoDocuments()
+        public void UploadPutsScannedAndDroppedFilesIntoDocuments()
         {
             App.Get<CheckBox>(form, "chbUseExtral").Checked = false;
+            App.Write(App.Backup, "DK_Documents/c.dkx", "<Modified>1</Modified>");
+            App.Click(form, "button_Scan_Click");
             string book = App.Write(App.NewDir(), "新书.txt", "new book");
             App.Drop(form, book);
             App.Click(form, "Button_SyncToKindle_Click");
             string uploaded = Path.Combine(kindle, "documents", "新书.txt");
             Assert.True(App.WaitFor(() => File.Exists(uploaded) && File.ReadAllText(uploaded) == "new book"));
+            string scanned = Path.Combine(kindle, "documents", "c.dkx");
+            Assert.True(App.WaitFor(() => File.Exists(scanned) && File.ReadAllText(scanned) == "<Modified>1</Modified>"));
         }
     }
 }
