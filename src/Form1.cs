@@ -5,7 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Data;
 using System.Windows.Forms;
-using ChilkatDkr = Chilkat;
 using WebCamService;
 
 namespace WelriLin
@@ -1145,7 +1144,7 @@ namespace WelriLin
                 pattern = "*.dkx";            
             }
 
-            ChilkatDkr.Ftp2 ftpDkr = new ChilkatDkr.Ftp2();
+            Chilkat.Ftp2 ftpDkr = new Chilkat.Ftp2();
             // If unlocking fails, this returns with nothing downloaded and no message shown.
             bool success = ftpDkr.UnlockComponent(DLL_Key);
             if (success != true)
@@ -1157,7 +1156,7 @@ namespace WelriLin
             ftpDkr.Username = UserName;
             ftpDkr.Password = Password;
             ftpDkr.EnableEvents = true;
-            ftpDkr.OnFtpPercentDone += new ChilkatDkr.Ftp2.FtpPercentDoneEventHandler(OnFtpPercentDone);
+            ftpDkr.OnFtpPercentDone += new Chilkat.Ftp2.FtpPercentDoneEventHandler(OnFtpPercentDone);
 
             // Connect and login to the FTP server.
             success = ftpDkr.Connect();
@@ -1257,7 +1256,7 @@ namespace WelriLin
                 pattern = "*.dkx";            
             }
 
-            ChilkatDkr.Ftp2 ftpDkr = new ChilkatDkr.Ftp2();
+            Chilkat.Ftp2 ftpDkr = new Chilkat.Ftp2();
             bool success = ftpDkr.UnlockComponent(DLL_Key);
             if (success != true)
             {
@@ -1421,7 +1420,7 @@ namespace WelriLin
             string UserName = "anonymous";
             string Password = "anonymous@anonymous.net";
 
-            ChilkatDkr.Ftp2 ftpDkr = new ChilkatDkr.Ftp2();
+            Chilkat.Ftp2 ftpDkr = new Chilkat.Ftp2();
 
             bool success = ftpDkr.UnlockComponent(DLL_Key);
             if (success != true)
@@ -1474,7 +1473,7 @@ namespace WelriLin
 			string UserName = "anonymous";
 			string Password = "anonymous@anonymous.net";
 
-			ChilkatDkr.Ftp2 ftpDkr = new ChilkatDkr.Ftp2();
+			Chilkat.Ftp2 ftpDkr = new Chilkat.Ftp2();
 			bool success = ftpDkr.UnlockComponent(DLL_Key);
 			if (success != true)
 			{
@@ -1487,7 +1486,7 @@ namespace WelriLin
 			ftpDkr.Password = Password;
 			ftpDkr.Passive = false;
             ftpDkr.EnableEvents = true;
-            ftpDkr.OnFtpPercentDone += new ChilkatDkr.Ftp2.FtpPercentDoneEventHandler(OnFtpPercentDone);
+            ftpDkr.OnFtpPercentDone += new Chilkat.Ftp2.FtpPercentDoneEventHandler(OnFtpPercentDone);
 
 			success = ftpDkr.Connect();
 			if (success)
@@ -1516,7 +1515,7 @@ namespace WelriLin
 		}
 
         // An event handler method..
-        public void OnFtpPercentDone(object source, ChilkatDkr.FtpPercentDoneEventArgs args)
+        public void OnFtpPercentDone(object source, Chilkat.FtpPercentDoneEventArgs args)
         {
             // Transfers run on the UI thread. Pumping messages in the progress event lets the
             // label repaint and keeps the window responsive, so clicks are also handled while a
